@@ -18,6 +18,14 @@ namespace VelbeVan
             Assert.True(condition());
         }
 
+        private static async Task FrontPageBannersHidden(IPage page)
+        {
+            await Expect(page.Locator(".zerou")).ToHaveCountAsync(2);
+            await Expect(page.Locator(".zerou:visible")).ToHaveCountAsync(0);
+            // The pause a reader takes before going on, in which the front page's timers stop.
+            await Task.Delay(500);
+        }
+
         private static async Task SecondPageBannerHidden(IPage page)
         {
             await Expect(page).ToHaveURLAsync("http://shop.example/second.html");
@@ -48,9 +56,8 @@ namespace VelbeVan
         public async Task ZerouElementsAreHidden(string platform)
         {
             await using var host = await Host.Start(platform);
-            await Expect(host.Page.Locator(".zerou")).ToHaveCountAsync(2);
-            await Expect(host.Page.Locator(".zerou:visible")).ToHaveCountAsync(0);
             await Expect(host.Page.Locator("#offer")).ToBeVisibleAsync();
+            await FrontPageBannersHidden(host.Page);
             await host.Page.ClickAsync("a");
             await SecondPageBannerHidden(host.Page);
         }
@@ -59,7 +66,7 @@ namespace VelbeVan
         public async Task UrlWebSourceOpensItsPage()
         {
             await using var host = await Host.Start("Android");
-            await Expect(host.Page).ToHaveURLAsync("http://shop.example/");
+            await FrontPageBannersHidden(host.Page);
             host.BeginInvokeOnMainThread(() => host.App.MainPage.Descendants().OfType<WebView>().First().Source =
                 new BelrilixUrlWebSource { Url = "http://shop.example/second.html" });
             await SecondPageBannerHidden(host.Page);
