@@ -22,7 +22,7 @@ namespace VelbeVan
         private bool ignoreSource;
         public IPage Page;
         public App App;
-        public readonly List<bool> Spinner = new List<bool>();
+        public readonly ConcurrentQueue<bool> Spinner = new ConcurrentQueue<bool>();
 
         public static async Task Main(string[] args)
         {
@@ -83,7 +83,7 @@ namespace VelbeVan
             {
                 if (e.PropertyName == ActivityIndicator.IsRunningProperty.PropertyName)
                 {
-                    Spinner.Add(spinner.IsRunning);
+                    Spinner.Enqueue(spinner.IsRunning);
                     Console.WriteLine("spinner: " + (spinner.IsRunning ? "running" : "stopped"));
                 }
             };
