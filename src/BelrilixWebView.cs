@@ -15,7 +15,7 @@ namespace VelbeVan
 
         /// <summary>
         /// Yields true when any element with class 'zerou' exists; the result arrives as a string
-        /// for bool.Parse.
+        /// for bool.TryParse.
         /// </summary>
         public string TemElemento = "(function(){ list = document.getElementsByClassName('zerou'); if(list.length > 0) return true; else return false; })();";
         public string jsOcultarMobile = "var list, index;list = document.getElementsByClassName('zerou');for (index = 0; index < list.length; ++index) {    list[index].setAttribute('style','display: none;');}";
@@ -63,8 +63,7 @@ namespace VelbeVan
         private bool OcutarComponentes()
         {
             Task.Factory.StartNew(async () => {
-                // bool.Parse throws on anything other than "true" or "false", including null.
-                if (bool.Parse(await EvaluateJavaScriptAsync(TemElemento)))
+                if (bool.TryParse(await EvaluateJavaScriptAsync(TemElemento), out bool existe) && existe)
                 {
                     await EvaluateJavaScriptAsync(jsOcultarMobile);
                     // Elements are now hidden, so returning false ends this timer.
@@ -74,7 +73,7 @@ namespace VelbeVan
                 {
                     valorRetorno = true;
                 }
-            }).Wait();
+            }).Unwrap().Wait();
             Console.WriteLine("Retorno: " + valorRetorno);
             return valorRetorno;
         }
@@ -82,7 +81,7 @@ namespace VelbeVan
         private async Task<bool> OcutarComponentesAndroid()
         {
             Device.BeginInvokeOnMainThread(async () => {
-                if (bool.Parse(await EvaluateJavaScriptAsync(TemElemento)))
+                if (bool.TryParse(await EvaluateJavaScriptAsync(TemElemento), out bool existe) && existe)
                 {
                     await EvaluateJavaScriptAsync(jsOcultarMobile);
                     valorRetorno = false;

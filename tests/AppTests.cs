@@ -60,6 +60,12 @@ namespace VelbeVan
             await FrontPageBannersHidden(host.Page);
             await host.Page.ClickAsync("a");
             await SecondPageBannerHidden(host.Page);
+            // The price list's own script makes the check fail.
+            await host.Page.ClickAsync("a");
+            await Expect(host.Page).ToHaveURLAsync("http://shop.example/list.html");
+            await Task.Delay(500);
+            await host.Page.ClickAsync("a");
+            await SecondPageBannerHidden(host.Page);
         }
 
         [Fact]

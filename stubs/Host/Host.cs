@@ -118,6 +118,10 @@ namespace VelbeVan
                 catch (PlaywrightException e) when (e.Message.Contains("context was destroyed"))
                 {
                 }
+                catch (PlaywrightException)
+                {
+                    return "null";
+                }
             }
         }
 
