@@ -50,7 +50,7 @@ namespace VelbeVan
             valorRetorno = true;
             // iOS waits for the check inside the tick; other platforms queue it on the main
             // thread.
-            if (Device.RuntimePlatform.Equals("iOS"))
+            if (Device.RuntimePlatform.Equals(Device.iOS))
             {
                 this.RodarSync();
             }
@@ -102,7 +102,7 @@ namespace VelbeVan
             // Each property change starts another timer; resetting the flag keeps it alive until
             // elements are hidden.
             valorRetorno = true;
-            if (Device.RuntimePlatform.Equals("iOS"))
+            if (Device.RuntimePlatform.Equals(Device.iOS))
             {
                 this.RodarSync();
             }
